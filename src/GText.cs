@@ -3,6 +3,7 @@ namespace gex3
 	using System;
 	using System.Drawing;
 	using Microsoft.DirectX.Direct3D; 
+	using Font = Microsoft.DirectX.Direct3D.Font;
 	using System.IO;
 	using System.Windows.Forms;
 
