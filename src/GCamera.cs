@@ -107,6 +107,17 @@ namespace gex3
 		}
 
 		/// <summary>
+		/// Puts the orbit centre at the origin and the camera on -Z, far enough back that the
+		/// 1000-unit extent of a loaded data set fits the view.
+		/// </summary>
+		public static void Reset()
+		{
+			center = new Vector3(0, 0, 0);
+			polar = new Vector3(0, 0, -1500);
+			SetPolarToCart();
+		}
+
+		/// <summary>
 		/// Puts the orbit centre along the current view direction at the current orbit radius, so
 		/// switching modes does not move the view.
 		/// </summary>
