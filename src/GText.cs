@@ -209,8 +209,8 @@ namespace gex3
 
 		private static string FileOnly(string s)
 		{
-			// If there is no backslash, LastIndexOf returns -1 and the whole string is kept.
-			return s.Substring(s.LastIndexOf(@"\")+1);
+			// The bare file name, whichever separator the path uses.
+			return Path.GetFileName(s);
 		}
 
 		public static void ToggleHelp()
