@@ -84,7 +84,7 @@ namespace gex3
 				Regex reg = new Regex(@"(((-|)([0-9]*.[0-9]+)|([0-9]+))(E|E-|E\+|)[0-9]*)", RegexOptions.IgnoreCase);
 				MatchCollection mc = reg.Matches(firstChunk);
 				colDelim = firstChunk.Substring(mc[0].Length, mc[1].Index - mc[0].Length + 1);
-				srchStr.Replace(",", colDelim);
+				srchStr = srchStr.Replace(",", colDelim);
 				reg = new Regex(srchStr, RegexOptions.IgnoreCase);
 				mc = reg.Matches(firstChunk);
 				lineDelim = firstChunk.Substring(mc[0].Length, mc[1].Index - mc[0].Length);
@@ -239,7 +239,7 @@ namespace gex3
 				if(mixed[i] < 0) mixed[i] = 0;
 			}
 			
-			return (mixed[0] + (mixed[1] << 8) + (mixed[2] << 16) + (alpha << 24));
+			return (mixed[2] + (mixed[1] << 8) + (mixed[0] << 16) + (alpha << 24));
 		}
 
 		private static int[] SplitColor(Color c)
