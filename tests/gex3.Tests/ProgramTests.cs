@@ -19,7 +19,7 @@ namespace gex3.Tests
 		{
 			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			Directory.CreateDirectory(Path.Combine(folder, "data"));
-			string built = System.AppDomain.CurrentDomain.BaseDirectory;
+			string built = AppDomain.CurrentDomain.BaseDirectory;
 			foreach(string f in new[] { "gex3.exe", "gex3.exe.config", "Microsoft.DirectX.dll", "libKernel32.so" })
 				File.Copy(Path.Combine(built, f), Path.Combine(folder, f));
 			for(int i = 0; i < files.Length; i += 2)
@@ -39,7 +39,9 @@ namespace gex3.Tests
 				bool exited = program.WaitForExit(20000);
 				if(!exited) program.Kill();
 				Assert.True(exited, "gex3.exe did not exit on Escape");
-				return File.ReadAllText(log);
+				string text = File.ReadAllText(log);
+				Directory.Delete(folder, true);
+				return text;
 			}
 		}
 
