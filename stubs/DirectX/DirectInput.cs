@@ -48,7 +48,6 @@ namespace Microsoft.DirectX.DirectInput
 		readonly Guid device;
 		readonly HashSet<Keys> held = new HashSet<Keys>(), pressed = new HashSet<Keys>();
 		readonly byte[] buttons = new byte[8];
-		Control window;
 		Point read, pointer;
 		bool moved;
 
@@ -59,17 +58,16 @@ namespace Microsoft.DirectX.DirectInput
 
 		public void SetCooperativeLevel(Control control, CooperativeLevelFlags flags)
 		{
-			window = control;
 			if(device == SystemGuid.Keyboard)
 			{
-				window.KeyDown += OnKeyDown;
-				window.KeyUp += OnKeyUp;
+				control.KeyDown += OnKeyDown;
+				control.KeyUp += OnKeyUp;
 			}
 			else
 			{
-				window.MouseMove += OnMouseMove;
-				window.MouseDown += OnMouseDown;
-				window.MouseUp += OnMouseUp;
+				control.MouseMove += OnMouseMove;
+				control.MouseDown += OnMouseDown;
+				control.MouseUp += OnMouseUp;
 			}
 		}
 
@@ -110,14 +108,6 @@ namespace Microsoft.DirectX.DirectInput
 			}
 		}
 
-		public void Dispose()
-		{
-			if(window == null) return;
-			window.KeyDown -= OnKeyDown;
-			window.KeyUp -= OnKeyUp;
-			window.MouseMove -= OnMouseMove;
-			window.MouseDown -= OnMouseDown;
-			window.MouseUp -= OnMouseUp;
-		}
+		public void Dispose() { }
 	}
 }
