@@ -39,9 +39,18 @@ namespace gex3
 
         public static void Update()
         {
-            // Keys below act on every frame they are held.
-            KeyboardState keys = Keyboard.GetCurrentKeyboardState();
+            // A foreground device is lost while the window is in the background; it is taken back
+            // once the window is in front again, and this frame is skipped.
+            KeyboardState keys;
+            try { keys = Keyboard.GetCurrentKeyboardState(); }
+            catch (InputException)
+            {
+                try { Keyboard.Acquire(); }
+                catch (InputException) { }
+                return;
+            }
 
+            // Keys below act on every frame they are held.
             if (keys[Key.W]) { GCamera.MoveForward(); }
             if (keys[Key.S]) { GCamera.MoveBackward(); }
             if (keys[Key.A]) { GCamera.MoveLeft(); }
@@ -51,7 +60,7 @@ namespace gex3
             if (keys[Key.Escape]) { GMaster.End(); }
 
             // Equals and keypad Add use separate slots so each fires once per press.
-            if ((JustPressed(keys, Key.Equals, 0)) || (JustPressed(keys, Key.Add, 12))) { GCamera.SpeedUp(); }
+            if ((JustPressed(keys, Key.Equals, 0)) | (JustPressed(keys, Key.Add, 12))) { GCamera.SpeedUp(); }
             if (JustPressed(keys, Key.Minus, 1)) { GCamera.SlowDown(); }
             if (JustPressed(keys, Key.V, 2)) { GCamera.ToggleViewMode(); }
             if (JustPressed(keys, Key.R, 3)) { GCamera.Reset(); }

@@ -30,13 +30,22 @@ namespace gex3
 		/// must be updated regularly for consistant operation. </summary>
 		public static void Update()
 		{
-			Microsoft.DirectX.DirectInput.MouseState state = Mouse.CurrentMouseState;
+			// A foreground device is lost while the window is in the background; it is taken back
+			// once the window is in front again, and this frame is skipped.
+			Microsoft.DirectX.DirectInput.MouseState state;
+			try { state = Mouse.CurrentMouseState; }
+			catch(InputException)
+			{
+				try { Mouse.Acquire(); }
+				catch(InputException) { }
+				return;
+			}
 			int xPos = 0, yPos = 0;
 			// The DirectInput mouse reports relative axes by default, so these are movement since
 			// the last poll, not positions.
 			xPos += state.X;
 			yPos += state.Y;
-			byte[] buttons = Mouse.CurrentMouseState.GetMouseButtons();
+			byte[] buttons = state.GetMouseButtons();
 			byte b = 0;
 			// b is a bit mask: 1 for button 0, 2 for button 1, and 3 for both.
 			if(buttons[0] > 0) b = 1;

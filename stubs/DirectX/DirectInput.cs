@@ -1,6 +1,7 @@
 // Stand-in for Managed DirectX 1.1's DirectInput (namespace Microsoft.DirectX.DirectInput), which
 // runs only on Windows. It is not an input system: only the members that src/ calls, reading the
-// keys and the mouse from the events of the window that SetCooperativeLevel names.
+// keys and the mouse from the events of the window that SetCooperativeLevel names. A foreground
+// device is lost while that window is inactive, until Acquire is called again.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -15,6 +16,9 @@ namespace Microsoft.DirectX.DirectInput
 
 	public enum DeviceDataFormat { Keyboard, Mouse }
 	[Flags] public enum CooperativeLevelFlags { Exclusive = 1, Foreground = 2, NoWindowsKey = 4 }
+
+	public class InputException : Exception { }
+	public class InputLostException : InputException { }
 
 	/// <summary> The keys that src/ reads, as the window's key codes. </summary>
 	public enum Key
@@ -49,12 +53,12 @@ namespace Microsoft.DirectX.DirectInput
 		readonly HashSet<Keys> held = new HashSet<Keys>(), pressed = new HashSet<Keys>();
 		readonly byte[] buttons = new byte[8];
 		Point read, pointer;
-		bool moved;
+		bool moved, acquired;
 
 		public Device(Guid deviceGuid) { device = deviceGuid; }
 
 		public void SetDataFormat(DeviceDataFormat df) { }
-		public void Acquire() { }
+		public void Acquire() { acquired = true; }
 
 		public void SetCooperativeLevel(Control control, CooperativeLevelFlags flags)
 		{
@@ -69,6 +73,17 @@ namespace Microsoft.DirectX.DirectInput
 				control.MouseDown += OnMouseDown;
 				control.MouseUp += OnMouseUp;
 			}
+			if((flags & CooperativeLevelFlags.Foreground) != 0)
+				((Form)control).Deactivate += OnDeactivate;
+		}
+
+		/// <summary> A foreground device is lost when its window stops being the active one. </summary>
+		void OnDeactivate(object sender, EventArgs e)
+		{
+			acquired = false;
+			held.Clear();
+			pressed.Clear();
+			Array.Clear(buttons, 0, buttons.Length);
 		}
 
 		void OnKeyDown(object sender, KeyEventArgs e) { held.Add(e.KeyCode); pressed.Add(e.KeyCode); }
@@ -90,6 +105,7 @@ namespace Microsoft.DirectX.DirectInput
 		public KeyboardState GetCurrentKeyboardState()
 		{
 			Application.DoEvents();
+			if(!acquired) throw new InputLostException();
 			HashSet<Keys> state = new HashSet<Keys>(held);
 			state.UnionWith(pressed);
 			pressed.Clear();
@@ -102,6 +118,7 @@ namespace Microsoft.DirectX.DirectInput
 			get
 			{
 				Application.DoEvents();
+				if(!acquired) throw new InputLostException();
 				MouseState state = new MouseState(pointer.X - read.X, pointer.Y - read.Y, (byte[])buttons.Clone());
 				read = pointer;
 				return state;

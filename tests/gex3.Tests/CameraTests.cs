@@ -1,5 +1,7 @@
+using System;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using Microsoft.DirectX;
 using Xunit;
 
@@ -24,6 +26,11 @@ namespace gex3.Tests
 			Assert.Equal(expected.X, actual.X, 0.01);
 			Assert.Equal(expected.Y, actual.Y, 0.01);
 			Assert.Equal(expected.Z, actual.Z, 0.01);
+		}
+
+		static void Raise(string handler, EventArgs e)
+		{
+			typeof(Form).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Display.Form, new object[] { e });
 		}
 
 		static void Tick()
@@ -60,6 +67,24 @@ namespace gex3.Tests
 			Assert.True(step > 0);
 			Near(new Vector3(0, 0, -1500 + step), Field<Vector3>("pos"));
 			Near(new Vector3(0, 0, step), Field<Vector3>("center"));
+		}
+
+		[Fact]
+		public void KeysAndMouseAreReadAgainAfterTheWindowLosesFocus()
+		{
+			GMouse.Initialize(Display.Form);
+			GKeyboard.Initialize(Display.Form);
+			Raise("OnDeactivate", EventArgs.Empty);
+			GMouse.Update();
+			GKeyboard.Update();
+
+			Raise("OnKeyDown", new KeyEventArgs(Keys.W));
+			Tick();
+			GMouse.Update();
+			GKeyboard.Update();
+			Raise("OnKeyUp", new KeyEventArgs(Keys.W));
+			GCamera.Update();
+			Assert.True(Field<Vector3>("pos").Z > -1500, "W not read after the window came back");
 		}
 
 		[Fact]

@@ -14,6 +14,7 @@ namespace gex3.Tests
 	static class Display
 	{
 		static Form form;
+		public static Form Form { get { return form; } }
 
 		public static void Start()
 		{
