@@ -13,6 +13,7 @@ namespace gex3
 		private static bool ignoreColor = false;
 		private static int count;
 		private static string fname;
+		private static string fpath;
 		private static float scale;
 		private static byte alpha = 255;
 		private static CustomVertex.PositionColored[] data;
@@ -63,7 +64,8 @@ namespace gex3
 			GMaster.DebugOut("End read of " + filename);
 
 			string oldName;
-			oldName = fname;
+			oldName = fpath;
+			fpath = filename;
 			fname = filename.Substring(filename.LastIndexOf("\\") + 1);
 
 			// The bounds start inverted so that the first parsed point replaces them.
@@ -155,7 +157,7 @@ namespace gex3
 					if(numFails > 1000)
 					{
 						GMaster.DebugOut("Too many errors, bad filetype. Reverting to previous data set.");
-						gex3.GData.LoadSet(System.Windows.Forms.Application.StartupPath + "\\data\\" + oldName);
+						gex3.GData.LoadSet(oldName);
 						return;
 					}
 					// Unparsable lines stay in the array as colour 0, alpha 0, at the origin, so
@@ -225,8 +227,8 @@ namespace gex3
 			int[] end = new int[3];
 			int[] mixed = new int[3];
 			if(c < 0.33333334f) {c *= 3;  start = SplitColor(Color.Purple);    end = SplitColor(Color.PowderBlue);}
-			if(c >= 0.33333334f && c < 0.66666670f)  {c -= 0.33333334f;  c *= 3;  start = SplitColor(Color.PowderBlue);   end = SplitColor(Color.Green);}
-			if(c >= 0.6666667f)  {c -= 0.66666670f;  c *= 3;  start = SplitColor(Color.Green);     end = SplitColor(Color.Gold);}
+			else if(c >= 0.33333334f && c < 0.66666670f)  {c -= 0.33333334f;  c *= 3;  start = SplitColor(Color.PowderBlue);   end = SplitColor(Color.Green);}
+			else if(c >= 0.6666667f)  {c -= 0.66666670f;  c *= 3;  start = SplitColor(Color.Green);     end = SplitColor(Color.Gold);}
 						
 			// Re-clamps after the segment shift to absorb float rounding at segment edges.
 			if(c < 0) c = 0;

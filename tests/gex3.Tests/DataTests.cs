@@ -9,7 +9,7 @@ namespace gex3.Tests
 	/// <summary> GData.LoadSet on the device of GGraphics, as the program joins them. </summary>
 	public class DataTests
 	{
-		const string Points = "1.5,2.5,3.5,0\n51.5,12.5,8.5,1\n";
+		const string Points = "1.5,2.5,3.5,0\n51.5,12.5,8.5,1\n26.5,7.5,6,0.25\n";
 
 		public DataTests()
 		{
@@ -30,10 +30,12 @@ namespace gex3.Tests
 		public void CommaFileGivesCountScaleAndColours()
 		{
 			GData.LoadSet(Display.Write(Points));
-			Assert.Equal(2, GData.Count);
+			Assert.Equal(3, GData.Count);
 			Assert.Equal(20, GData.Scale, 0.001);
 			Channels(Color.Purple, GData.Data[0].Color);
 			Channels(Color.Gold, GData.Data[1].Color);
+			// Three quarters of the way from purple to powder blue.
+			Channels(Color.FromArgb(164, 168, 204), GData.Data[2].Color);
 
 			GData.IgnoreColor();
 			try
@@ -72,7 +74,7 @@ namespace gex3.Tests
 			GData.LoadSet(Display.Write(Points));
 			GData.LoadSet("/nonexistent/points.csv");
 			Assert.Contains("Error opening file /nonexistent/points.csv", GMaster.DebugText);
-			Assert.Equal(2, GData.Count);
+			Assert.Equal(3, GData.Count);
 			Assert.True((bool)typeof(GText).GetField("showDebug", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
 			GText.SetDebug(false);
 		}

@@ -18,7 +18,7 @@ namespace gex3.Tests
 		static string Run(string args, Action whileRunning, params string[] files)
 		{
 			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-			Directory.CreateDirectory(Path.Combine(folder, "data"));
+			Directory.CreateDirectory(Path.Combine(folder, "data", "sub"));
 			string built = AppDomain.CurrentDomain.BaseDirectory;
 			foreach(string f in new[] { "gex3.exe", "gex3.exe.config", "Microsoft.DirectX.dll", "libKernel32.so" })
 				File.Copy(Path.Combine(built, f), Path.Combine(folder, f));
@@ -99,6 +99,10 @@ namespace gex3.Tests
 			string log = Run("good.csv", () => Keys("l l Return"), "good.csv", Points, "bad.csv", bad);
 			Assert.Contains("Too many errors, bad filetype. Reverting to previous data set.", log);
 			Assert.Matches(@"Reverting to previous data set\.\nBegin read of .*data\\good\.csv\n(.*\n)*Found 3 objects", log);
+
+			// A data set in a folder under data; quoted, as mono splits the arguments as a shell does.
+			log = Run(@"'sub\good.csv'", () => Keys("l l Return"), "sub/good.csv", Points, "bad.csv", bad);
+			Assert.Matches(@"Reverting to previous data set\.\nBegin read of .*data\\sub\\good\.csv\n(.*\n)*Found 3 objects", log);
 		}
 	}
 }
