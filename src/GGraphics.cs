@@ -158,7 +158,12 @@ namespace gex3
 			pParam.PresentationInterval = PresentInterval.Immediate;
 			pParam.DeviceWindow = frmRef;
 
-			dev.Reset(new PresentParameters[] {pParam});
+			// A failed reset, e.g. while the device is lost, is retried by the loop below.
+			try
+			{
+				dev.Reset(new PresentParameters[] {pParam});
+			}
+			catch{}
 
 			while(true)
 			{
@@ -172,7 +177,7 @@ namespace gex3
 					{
 						dev.TestCooperativeLevel();
 					}
-					catch(DeviceNotResetException)
+					catch
 					{
 						Thread.Sleep(100);
 						continue;

@@ -41,7 +41,10 @@ namespace gex3
 					GData.IgnoreColor();
 				if(args[i].IndexOf("alpha")!=-1 && i<args.Length-1)
 				{
-					GData.SetAlpha(Convert.ToByte(args[i+1]));
+					// A value that is not a number from 0 to 255 keeps the default.
+					try{
+						GData.SetAlpha(Convert.ToByte(args[i+1]));
+					}catch{}
 				}
 				if(args[i].IndexOf("resolution")!=-1 && i<args.Length-1){
 					Size res=new Size();

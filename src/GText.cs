@@ -24,11 +24,11 @@ namespace gex3
   }
 		public static void Render()
 		{
-			// Rebuilds the font when the device reports it is not usable.
+			// Rebuilds the font when the device reports it is not usable, releasing the old one.
 			try
 			{  outFont.Device.TestCooperativeLevel();}
 			catch
-			{Initialize();}
+			{outFont.Dispose(); Initialize();}
 
 			if(!GMaster.Demo)
 			{

@@ -27,8 +27,6 @@ namespace Microsoft.DirectX.Direct3D
 	[Flags] public enum VertexFormats { Position = 1, Diffuse = 2 }
 	[Flags] public enum DrawTextFormat { Center = 1, VerticalCenter = 2, NoClip = 4 }
 
-	public class DeviceNotResetException : Exception { }
-
 	public struct DisplayMode
 	{
 		public int Width, Height;
@@ -257,5 +255,7 @@ namespace Microsoft.DirectX.Direct3D
 				g.DrawString(text, font, brush, rect, layout);
 			}
 		}
+
+		public void Dispose() { font.Dispose(); }
 	}
 }
