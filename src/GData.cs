@@ -74,7 +74,7 @@ namespace gex3
 
 			// The column delimiter is the text after the first number up to the start of the
 			// second, which assumes the file begins with a number.
-			string srchStr = @"(((-|)([0-9]*.[0-9]+)|([0-9]+))(E|E-|E\+|)[0-9]*,)+(((-|)([0-9]*.[0-9]+)|([0-9]+))(E|E-|E\+|)[0-9]*)";
+			string srchStr = @"(((-|)([0-9]*.[0-9]+)|([0-9]+))(E-|E\+|E|)[0-9]*,)+(((-|)([0-9]*.[0-9]+)|([0-9]+))(E-|E\+|E|)[0-9]*)";
 			string[] strArr;
 			string[] lineArr;
 
@@ -83,18 +83,20 @@ namespace gex3
 			try
 			{
 				firstChunk = str.Substring(0, Math.Min(3000, str.Length));
-				Regex reg = new Regex(@"(((-|)([0-9]*.[0-9]+)|([0-9]+))(E|E-|E\+|)[0-9]*)", RegexOptions.IgnoreCase);
+				Regex reg = new Regex(@"(((-|)([0-9]*.[0-9]+)|([0-9]+))(E-|E\+|E|)[0-9]*)", RegexOptions.IgnoreCase);
 				MatchCollection mc = reg.Matches(firstChunk);
 				colDelim = firstChunk.Substring(mc[0].Length, mc[1].Index - mc[0].Length + 1);
+				// A negative second value brings its sign along, and a sign is no delimiter.
+				if(colDelim.Length > 1) colDelim = colDelim.TrimEnd('-');
 				srchStr = srchStr.Replace(",", colDelim);
 				reg = new Regex(srchStr, RegexOptions.IgnoreCase);
 				mc = reg.Matches(firstChunk);
 				lineDelim = firstChunk.Substring(mc[0].Length, mc[1].Index - mc[0].Length);
 				GMaster.DebugOut("Column delimiter: \"" + colDelim + "\"");
 				GMaster.DebugOut("Line delimiter: \"" + lineDelim + "\"");
-				// Only the second character of the detected line break is kept, so "\r\n" would
-				// split on "\n".
-				lineDelim = lineDelim.Substring(1, 1);
+				// Only the last character of the detected line break is kept, so "\r\n" splits
+				// on "\n".
+				lineDelim = lineDelim.Substring(lineDelim.Length - 1);
 
 			}
 			catch

@@ -9,7 +9,7 @@ namespace gex3.Tests
 	/// <summary> GData.LoadSet on the device of GGraphics, as the program joins them. </summary>
 	public class DataTests
 	{
-		const string Points = "1.5,2.5,3.5,0\n51.5,12.5,8.5,1\n26.5,7.5,6,0.25\n";
+		const string Points = "1.5,-2.5,3.5,0\n51.5,12.5,8.5,1\n26.5,7.5,6,0.25\n";
 
 		public DataTests()
 		{
@@ -50,12 +50,16 @@ namespace gex3.Tests
 		}
 
 		[Fact]
-		public void TabSeparatedCrLfFileLoadsTheSamePoints()
+		public void TabSeparatedAndExponentFilesLoadTheSamePoints()
 		{
 			GData.LoadSet(Display.Write(Points));
 			var comma = GData.Data.ToArray();
-			GData.LoadSet(Display.Write(Points.Replace(",", "\t").Replace("\n", "\r\n")));
-			Assert.Equal(comma, GData.Data);
+			string tabs = Points.Replace(",", "\t");
+			foreach(string other in new[] { tabs, tabs.Replace("\n", "\r\n"), "15E-1" + tabs.Substring(3).Replace("\n", "\r\n") })
+			{
+				GData.LoadSet(Display.Write(other));
+				Assert.Equal(comma, GData.Data);
+			}
 		}
 
 		[Fact]
