@@ -1,7 +1,7 @@
 // Stand-in for Managed DirectX 1.1's DirectInput (namespace Microsoft.DirectX.DirectInput), which
 // runs only on Windows. It is not an input system: only the members that src/ calls, reading the
-// keys and the mouse from the events of the window that SetCooperativeLevel names. A foreground
-// device is lost while that window is inactive, until Acquire is called again.
+// keys and the mouse from the events of the window that SetCooperativeLevel names. The devices,
+// all foreground ones in src/, are lost while that window is inactive, until Acquire is called again.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -18,7 +18,6 @@ namespace Microsoft.DirectX.DirectInput
 	[Flags] public enum CooperativeLevelFlags { Exclusive = 1, Foreground = 2, NoWindowsKey = 4 }
 
 	public class InputException : Exception { }
-	public class InputLostException : InputException { }
 
 	/// <summary> The keys that src/ reads, as the window's key codes. </summary>
 	public enum Key
@@ -73,11 +72,10 @@ namespace Microsoft.DirectX.DirectInput
 				control.MouseDown += OnMouseDown;
 				control.MouseUp += OnMouseUp;
 			}
-			if((flags & CooperativeLevelFlags.Foreground) != 0)
-				((Form)control).Deactivate += OnDeactivate;
+			((Form)control).Deactivate += OnDeactivate;
 		}
 
-		/// <summary> A foreground device is lost when its window stops being the active one. </summary>
+		/// <summary> A device is lost when its window stops being the active one. </summary>
 		void OnDeactivate(object sender, EventArgs e)
 		{
 			acquired = false;
@@ -105,7 +103,7 @@ namespace Microsoft.DirectX.DirectInput
 		public KeyboardState GetCurrentKeyboardState()
 		{
 			Application.DoEvents();
-			if(!acquired) throw new InputLostException();
+			if(!acquired) throw new InputException();
 			HashSet<Keys> state = new HashSet<Keys>(held);
 			state.UnionWith(pressed);
 			pressed.Clear();
@@ -118,7 +116,7 @@ namespace Microsoft.DirectX.DirectInput
 			get
 			{
 				Application.DoEvents();
-				if(!acquired) throw new InputLostException();
+				if(!acquired) throw new InputException();
 				MouseState state = new MouseState(pointer.X - read.X, pointer.Y - read.Y, (byte[])buttons.Clone());
 				read = pointer;
 				return state;
