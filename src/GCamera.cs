@@ -161,16 +161,16 @@ namespace gex3
 		{
 			v.TransformCoordinate(Matrix.RotationY(x));
 
-			Vector3 temp2 = v;
+			Vector3 pitched = v;
 			Matrix mat = Matrix.RotationAxis(Vector3.Cross(new Vector3(0, 1, 0), v), y);
-			temp2.TransformCoordinate(mat);
+			pitched.TransformCoordinate(mat);
 			
 			// The pitch is dropped and only the yaw kept when it would flip the sign of the X
 			// component of v × up, which stops the vector from tipping past straight up or down.
-			if(Math.Sign(Vector3.Cross(temp2, new Vector3(0, 1, 0)).X) != Math.Sign(Vector3.Cross(v, new Vector3(0, 1, 0)).X))
+			if(Math.Sign(Vector3.Cross(pitched, new Vector3(0, 1, 0)).X) != Math.Sign(Vector3.Cross(v, new Vector3(0, 1, 0)).X))
 				return v;
 
-			return temp2;
+			return pitched;
 		}
 	}
 }

@@ -63,8 +63,7 @@ namespace gex3
 			file.Close();
 			GMaster.DebugOut("End read of " + filename);
 
-			string oldName;
-			oldName = fpath;
+			string oldPath = fpath;
 			fpath = filename;
 			fname = filename.Substring(filename.LastIndexOf("\\") + 1);
 
@@ -159,7 +158,7 @@ namespace gex3
 					if(numFails > 1000)
 					{
 						GMaster.DebugOut("Too many errors, bad filetype. Reverting to previous data set.");
-						gex3.GData.LoadSet(oldName);
+						gex3.GData.LoadSet(oldPath);
 						return;
 					}
 					// Unparsable lines stay in the array as colour 0, alpha 0, at the origin, so

@@ -407,31 +407,31 @@ namespace gex3
 
 		public static Size GetMaxResolution(int adapter)
 		{
-			int[,] l = GetDisplayList(adapter);
-			Size foo = new Size(0, 0);
-			for(int i=0; i<l.GetLength(0); i++)
+			int[,] list = GetDisplayList(adapter);
+			Size max = new Size(0, 0);
+			for(int i=0; i<list.GetLength(0); i++)
 			{
 				// Both dimensions must be strictly larger to replace the current best.
-				if(l[i, 0] > foo.Width && l[i, 1] > foo.Height)
+				if(list[i, 0] > max.Width && list[i, 1] > max.Height)
 				{
-					foo.Width = l[i, 0];
-					foo.Height = l[i, 1];
+					max.Width = list[i, 0];
+					max.Height = list[i, 1];
 				}
 			}
 
-			return foo;
+			return max;
 		}
 
 		/// <summary> returns true or false depending on whether the resolution
 		/// passed is supported on this adapter </summary>
 		public static bool SupportsResolution(Size sz, int adapter)
 		{
-			int[,] l = GetDisplayList(adapter);
+			int[,] list = GetDisplayList(adapter);
 			GMaster.DebugOut("Enumerating display modes");
-			for(int i=0; i<l.GetLength(0); i++)
+			for(int i=0; i<list.GetLength(0); i++)
 			{
-				GMaster.DebugOut("Foo: " + l[i,0] + "x" + l[i,1]);
-				if(l[i, 0] == sz.Width && l[i, 1] == sz.Height)
+				GMaster.DebugOut("Foo: " + list[i,0] + "x" + list[i,1]);
+				if(list[i, 0] == sz.Width && list[i, 1] == sz.Height)
 					return true;
 			}
 			return false;

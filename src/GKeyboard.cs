@@ -79,14 +79,14 @@ namespace gex3
         /// </summary>
         private static bool JustPressed(KeyboardState keys, Key k, int n)
         {
-            bool Result = false;
+            bool result = false;
 
             if (keys[k])
             {
                 if (!KeyDown[n])
                 {
                     KeyDown[n] = true;
-                    Result = true;
+                    result = true;
                 }
             }
             else
@@ -94,7 +94,7 @@ namespace gex3
                 KeyDown[n] = false;
             }
 
-            return Result;
+            return result;
         }
     }
 }

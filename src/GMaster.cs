@@ -50,10 +50,10 @@ namespace gex3
 					Size res=new Size();
 					// A value such as "1024x768" gives width and height. A malformed value falls
 					// back to 0x0.
-					string[] foo = args[i+1].Split(new char[]{'x'},2);
+					string[] parts = args[i+1].Split(new char[]{'x'},2);
 					try{
-						res.Width=Convert.ToInt32(foo[0]);
-						res.Height=Convert.ToInt32(foo[1]);
+						res.Width=Convert.ToInt32(parts[0]);
+						res.Height=Convert.ToInt32(parts[1]);
 					}catch{
 						res=new Size(0,0);
 					}

@@ -40,18 +40,18 @@ namespace gex3
 				catch(InputException) { }
 				return;
 			}
-			int xPos = 0, yPos = 0;
+			int dx = 0, dy = 0;
 			// The DirectInput mouse reports relative axes by default, so these are movement since
 			// the last poll, not positions.
-			xPos += state.X;
-			yPos += state.Y;
+			dx += state.X;
+			dy += state.Y;
 			byte[] buttons = state.GetMouseButtons();
 			byte b = 0;
 			// b is a bit mask: 1 for button 0, 2 for button 1, and 3 for both.
 			if(buttons[0] > 0) b = 1;
 			if(buttons[1] > 0) b += 2;
 			// Look is only called on movement, so pressing a button without moving does nothing.
-			if(xPos != 0 || yPos != 0) GCamera.Look(b, xPos, yPos); 
+			if(dx != 0 || dy != 0) GCamera.Look(b, dx, dy); 
 		}
 	}
 }

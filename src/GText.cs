@@ -140,30 +140,30 @@ namespace gex3
 			if(selFile=="")
 				selFile=GData.Filename;
 			
-			string s="Use L to select, then press Enter to load.\nPress Backspace to cancel.\n\n";
+			string list="Use L to select, then press Enter to load.\nPress Backspace to cancel.\n\n";
 			// These blank lines match the three header lines in the main list, keeping both texts
 			// aligned.
-			string ss=" \n\n\n";
+			string listSel=" \n\n\n";
 
-			string[] dirs=Directory.GetFiles(Application.StartupPath+"\\data");
+			string[] files=Directory.GetFiles(Application.StartupPath+"\\data");
 			
-			for(int i=0;i<dirs.Length;i++)
+			for(int i=0;i<files.Length;i++)
 			{
 				//Strip path
-				dirs[i]=FileOnly(dirs[i]);
-				if(dirs[i]==selFile)
+				files[i]=FileOnly(files[i]);
+				if(files[i]==selFile)
 				{
-					ss+="  "+dirs[i]+"\n";
-					s+=" \n";
+					listSel+="  "+files[i]+"\n";
+					list+=" \n";
 				}
 				else
 				{
-					s+=dirs[i]+"\n";
-					ss+=" \n";
+					list+=files[i]+"\n";
+					listSel+=" \n";
 				}
 			}
-			fileList=s;
-			fileListSel=ss;
+			fileList=list;
+			fileListSel=listSel;
 			showFileList=true;		
 		}
 
@@ -175,22 +175,22 @@ namespace gex3
 				return;
 			}
 
-			int cnt=0;
-			string[] dirs=Directory.GetFiles(Application.StartupPath+"\\data");
+			int index=0;
+			string[] files=Directory.GetFiles(Application.StartupPath+"\\data");
 
-			for(int i=0;i<dirs.Length;i++)
+			for(int i=0;i<files.Length;i++)
 			{
 				//Strip path
-				dirs[i]=FileOnly(dirs[i]);
-				if(dirs[i]==selFile)
-					cnt=i; //if so, cnt is the index of current file
+				files[i]=FileOnly(files[i]);
+				if(files[i]==selFile)
+					index=i; //if so, this is the index of the current file
 			}
-			// Steps to the next entry and wraps to the first. If the selection is missing, cnt
+			// Steps to the next entry and wraps to the first. If the selection is missing, index
 			// stays 0 and the second file is chosen. An empty data folder divides by zero.
-			cnt++;//increment
-			cnt%=dirs.Length;
+			index++;//increment
+			index%=files.Length;
 
-			selFile=dirs[cnt];
+			selFile=files[index];
 			ShowFileList();
 		}
 

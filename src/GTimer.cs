@@ -51,11 +51,11 @@ namespace gex3
 
 		private static double GetTime()
 		{
-			long Tick=0;
-			QueryPerformanceCounter(ref Tick);
+			long ticks=0;
+			QueryPerformanceCounter(ref ticks);
 			// Counter ticks divided by ticks per second. 3,000,000 ticks at 1,000,000 per second
 			// gives 3.0 s.
-			return (double)(Tick-t0)/(double)freq;
+			return (double)(ticks-t0)/freq;
 		}
 		/// <summary>
 		/// Resets time counting.
