@@ -50,7 +50,7 @@ namespace gex3
 			catch
 			{
 				GMaster.DebugOut("Error opening file " + filename);
-				gex3.GText.SetDebug(true);
+				GText.SetDebug(true);
 				if(fname == "")
 				{
 					GText.ShowFileList();
@@ -158,7 +158,7 @@ namespace gex3
 					if(numFails > 1000)
 					{
 						GMaster.DebugOut("Too many errors, bad filetype. Reverting to previous data set.");
-						gex3.GData.LoadSet(oldPath);
+						LoadSet(oldPath);
 						return;
 					}
 					// Unparsable lines stay in the array as colour 0, alpha 0, at the origin, so
@@ -187,7 +187,7 @@ namespace gex3
 			if(maxWidth == 0) maxWidth = 1;
 			GGraphics.SetWorld(new Vector3(), 1 / maxWidth);
 
-			gex3.GCamera.Reset();
+			GCamera.Reset();
 			scale = 1 / maxWidth;
 			
 			strArr = null;
@@ -227,9 +227,9 @@ namespace gex3
 			int[] start = new int[3];
 			int[] end = new int[3];
 			int[] mixed = new int[3];
-			if(c < 0.33333334f) {c *= 3;  start = SplitColor(Color.Purple);    end = SplitColor(Color.PowderBlue);}
-			else if(c >= 0.33333334f && c < 0.66666670f)  {c -= 0.33333334f;  c *= 3;  start = SplitColor(Color.PowderBlue);   end = SplitColor(Color.Green);}
-			else if(c >= 0.6666667f)  {c -= 0.66666670f;  c *= 3;  start = SplitColor(Color.Green);     end = SplitColor(Color.Gold);}
+			if(c < 1f / 3) {c *= 3;  start = SplitColor(Color.Purple);    end = SplitColor(Color.PowderBlue);}
+			else if(c >= 1f / 3 && c < 2f / 3)  {c -= 1f / 3;  c *= 3;  start = SplitColor(Color.PowderBlue);   end = SplitColor(Color.Green);}
+			else if(c >= 2f / 3)  {c -= 2f / 3;  c *= 3;  start = SplitColor(Color.Green);     end = SplitColor(Color.Gold);}
 						
 			// Re-clamps after the segment shift to absorb float rounding at segment edges.
 			if(c < 0) c = 0;

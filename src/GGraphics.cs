@@ -31,7 +31,7 @@ namespace gex3
 		{
 			frmRef = frm;
 
-			GMaster.DebugOut(Manager.Adapters.Count.ToString() + " graphics adapters found.");
+			GMaster.DebugOut(Manager.Adapters.Count + " graphics adapters found.");
 
 			SetGraphicsMode(0, ForceSize.Width, ForceSize.Height);
 		}

@@ -60,7 +60,7 @@ namespace gex3
             if (keys[Key.Escape]) { GMaster.End(); }
 
             // Equals and keypad Add use separate slots so each fires once per press.
-            if ((JustPressed(keys, Key.Equals, 0)) | (JustPressed(keys, Key.Add, 12))) { GCamera.SpeedUp(); }
+            if (JustPressed(keys, Key.Equals, 0) | JustPressed(keys, Key.Add, 12)) { GCamera.SpeedUp(); }
             if (JustPressed(keys, Key.Minus, 1)) { GCamera.SlowDown(); }
             if (JustPressed(keys, Key.V, 2)) { GCamera.ToggleViewMode(); }
             if (JustPressed(keys, Key.R, 3)) { GCamera.Reset(); }

@@ -5,12 +5,12 @@ namespace gex3
 	/// <summary> Primary input class, handles mouse only. </summary>
 	public class GMouse
 	{
-		static Microsoft.DirectX.DirectInput.Device Mouse = null;
+		static Device Mouse = null;
 
 		/// <summary> Initialize the mouse object. </summary>
 		public static void Initialize(System.Windows.Forms.Form frm)
 		{
-			Mouse = new Microsoft.DirectX.DirectInput.Device(SystemGuid.Mouse);
+			Mouse = new Device(SystemGuid.Mouse);
 			Mouse.SetDataFormat(DeviceDataFormat.Mouse);
 			// Exclusive foreground access means input arrives only while the window is in front,
 			// and the system cursor is not shown.
@@ -32,7 +32,7 @@ namespace gex3
 		{
 			// A foreground device is lost while the window is in the background; it is taken back
 			// once the window is in front again, and this frame is skipped.
-			Microsoft.DirectX.DirectInput.MouseState state;
+			MouseState state;
 			try { state = Mouse.CurrentMouseState; }
 			catch(InputException)
 			{
@@ -40,11 +40,9 @@ namespace gex3
 				catch(InputException) { }
 				return;
 			}
-			int dx = 0, dy = 0;
 			// The DirectInput mouse reports relative axes by default, so these are movement since
 			// the last poll, not positions.
-			dx += state.X;
-			dy += state.Y;
+			int dx = state.X, dy = state.Y;
 			byte[] buttons = state.GetMouseButtons();
 			byte b = 0;
 			// b is a bit mask: 1 for button 0, 2 for button 1, and 3 for both.
