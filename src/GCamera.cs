@@ -68,8 +68,9 @@ namespace gex3
 
 		public static void Look(int but, int dx, int dy)
 		{
-			float xsens = dx * sens;
-			float ysens = dy * sens;
+			float xsens, ysens;
+			xsens = dx * sens;
+			ysens = dy * sens;
 
 			dir = RotateVector(dir, xsens, ysens);
 			dir.Normalize();

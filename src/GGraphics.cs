@@ -158,13 +158,7 @@ namespace gex3
 			pParam.PresentationInterval = PresentInterval.Immediate;
 			pParam.DeviceWindow = frmRef;
 
-			// A failed reset, e.g. while the device is lost, is retried by the loop below.
-			try
-			{
-				dev.Reset(new PresentParameters[] {pParam});
-			}
-			catch{}
-
+			// A failed reset is retried while the device is lost.
 			while(true)
 			{
 				try
